@@ -1,0 +1,101 @@
+using System;
+using UnityEngine;
+
+namespace UMod.Shared.Linker.TypeHandler {
+    /// <summary>
+    /// Support for system enums.
+    /// </summary>
+    [LinkTypeHandlerV2(typeof(Enum), true)]
+    [Serializable]
+    internal sealed class TypeHandler_PrimitiveEnumV2 : LinkHandlerV2<int> {
+        /// <summary>
+        /// Enum values persist as int, so every enum type is stored through this one field.
+        /// </summary>
+        [SerializeField]
+        private int enumValue = default;
+
+        protected override int PersistentValue {
+            get => enumValue;
+            set => enumValue = value;
+        }
+
+        /// <summary>
+        /// A stored zero restores as null rather than as the enum's zero member. Other values are
+        /// converted to the enum type, then coerced to its underlying integral type.
+        /// </summary>
+        public override object Deserialize(Type type) {
+            if (!IsDefaultValue(PersistentValue))
+            {
+                object previousValue = PersistentValue;
+
+                if (previousValue != null)
+                {
+                    try
+                    {
+                        previousValue = ConvertFromHandledType(previousValue, type);
+
+                        Type underlyingType = Enum.GetUnderlyingType(type);
+
+                        // Convert throws OverflowException when the value does not fit, for
+                        // example 300 into a byte-backed enum. That lands in the catch below and
+                        // returns null.
+                        if (previousValue != null && previousValue.GetType() != underlyingType)
+                        {
+                            // Verify we have the correct underlying type in case of getting this wrong
+                            switch (Type.GetTypeCode(underlyingType))
+                            {
+                                case TypeCode.Byte:
+                                    {
+                                        previousValue = Convert.ToByte(previousValue);
+                                        break;
+                                    }
+                                case TypeCode.SByte:
+                                    {
+                                        previousValue = Convert.ToSByte(previousValue);
+                                        break;
+                                    }
+                                case TypeCode.Int16:
+                                    {
+                                        previousValue = Convert.ToInt16(previousValue);
+                                        break;
+                                    }
+                                case TypeCode.UInt16:
+                                    {
+                                        previousValue = Convert.ToUInt16(previousValue);
+                                        break;
+                                    }
+                                case TypeCode.Int32:
+                                    {
+                                        previousValue = Convert.ToInt32(previousValue);
+                                        break;
+                                    }
+                                case TypeCode.UInt32:
+                                    {
+                                        previousValue = Convert.ToUInt32(previousValue);
+                                        break;
+                                    }
+                                // For 64-bit underlying types only a warning is logged, and the
+                                // value is returned as ConvertFromHandledType left it.
+                                case TypeCode.Int64:
+                                case TypeCode.UInt64:
+                                    {
+                                        Log.Warning(this, "64-bit enum values are no supported");
+                                        break;
+                                    }
+                            }
+                        }
+
+                        return previousValue;
+                    }
+                    catch (Exception e)
+                    {
+                        // Any conversion failure is logged and falls through to the null result.
+                        Log.Warning(this, $"Failed restore value: {e}");
+                    }
+                }
+            }
+
+            return default;
+        }
+    }
+}

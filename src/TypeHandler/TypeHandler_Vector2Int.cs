@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace UMod.Shared.Linker.TypeHandler
+{
+	/// <summary>
+	/// Stores Vector2Int fields. (0,0) counts as default and restores as null.
+	/// </summary>
+	[LinkTypeHandler(typeof(Vector2Int), false)]
+	internal sealed class TypeHandler_Vector2Int : LinkHandler<Vector2Int>
+	{
+		[SerializeField]
+		private Vector2Int vec2		= new Vector2Int();
+
+        protected override Vector2Int PersistentValue
+        {
+            get
+            {
+                return vec2;
+            }
+
+            set
+            {
+                vec2 = value;
+            }
+        }
+    }
+}
