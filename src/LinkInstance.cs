@@ -81,7 +81,7 @@ namespace UMod.Shared.Linker {
                     }
                     var value = im.memberLink.Deserialize(memberInfo.FieldType);
                     // Unity objects that are destroyed but not null are written as a real null.
-                    if (LinkerUtility.RuntimeNullCheck(value)) {
+                    if (LinkerUtilityV2.RuntimeNullCheck(value)) {
                         memberInfo.SetValue(instanced, null);
                     }
                     else memberInfo.SetValue(instanced, value);

@@ -208,6 +208,7 @@ namespace UMod.Shared.Linker
 		// Should be called after succesful prelinking
 		internal static LinkMemberV2 CreateLinkHandler(LinkBehaviourV2 behaviour, LinkScriptableObjectV2 scriptable, Type linkedType, bool isClassInstance = false)
 		{
+			if (!initializePerformed) InitializeHandlers();
 			LinkMemberV2 linkHandler = null;
 			
 			// Will not be array if it's an instance member

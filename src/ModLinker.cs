@@ -131,6 +131,7 @@ namespace UMod.Shared.Linker {
         /// used, which is not a defined order when several match.
         /// </summary>
         internal static LinkMember CreateLinkHandler(LinkBehaviour behaviour, Type linkedType, bool isClassInstance = false) {
+            if (!initializePerformed) InitializeHandlers();
             LinkMember member = null;
 
             if (!isClassInstance) {

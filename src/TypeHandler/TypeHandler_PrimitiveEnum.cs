@@ -5,7 +5,7 @@ namespace UMod.Shared.Linker.TypeHandler
 {
 	/// <summary>
 	/// Handles every enum through the inherited flag. The value is kept as an int, so 0 (the first
-	/// member) restores as null.
+	/// member) restores as null; other values come back as the enum value itself.
 	/// </summary>
 	[LinkTypeHandler(typeof(Enum), true)]
 	[Serializable]
@@ -88,7 +88,7 @@ namespace UMod.Shared.Linker.TypeHandler
 					}
 				}
 
-				return value;
+				return Enum.ToObject(type, value);
 			}
 			catch (Exception e)
 			{

@@ -21,7 +21,8 @@ namespace UMod.Shared.Linker.TypeHandler {
 
         /// <summary>
         /// A stored zero restores as null rather than as the enum's zero member. Other values are
-        /// converted to the enum type, then coerced to its underlying integral type.
+        /// coerced to the enum's underlying integral type, then returned as the enum value itself,
+        /// which an array or list of the enum also takes.
         /// </summary>
         public override object Deserialize(Type type) {
             if (!IsDefaultValue(PersistentValue))
@@ -85,7 +86,7 @@ namespace UMod.Shared.Linker.TypeHandler {
                             }
                         }
 
-                        return previousValue;
+                        return Enum.ToObject(type, previousValue);
                     }
                     catch (Exception e)
                     {
