@@ -25,13 +25,13 @@ namespace UMod.Shared.Linker {
         bool isRelinked = false;
 
         /// <summary>
-        /// Restores only in play mode. isRelinked is never set here, so every call deserializes
-        /// again.
+        /// Restores only in play mode, once; later calls leave the live object alone.
         /// </summary>
         public void Relink() {
             if (isRelinked) return;
             if (Application.isPlaying) {
                 deserializeInstance = Deserialize();
+                isRelinked = true;
             }
         }
 

@@ -112,7 +112,7 @@ namespace UMod.Shared.Linker.TypeHandler {
         /// </summary>
         private UnityEventBase DeserializeEvent() {
             // We can restore the this event without UnityEngine
-            UnityEventBase evt = eventTypeReference.RequestLinkInstance(behaviour.Identity) as UnityEventBase;
+            UnityEventBase evt = eventTypeReference.RequestLinkInstance(Identity) as UnityEventBase;
 
             // Iterate listeners
             for (int i = 0; i < listeners.Length; i++) {
