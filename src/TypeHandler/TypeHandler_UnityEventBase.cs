@@ -73,7 +73,7 @@ namespace UMod.Shared.Linker.TypeHandler
 
                 var parameters = target.GetParameters();
                 // If the parameter count does not match, all arguments are replaced with nulls. A
-                // value-type parameter would then fail in Invoke.
+                // value-type parameter then gets its default value from Invoke.
                 if (parameters.Length != args.Length)
                 {
                     // Fill it with nulls to fit the given arg count
