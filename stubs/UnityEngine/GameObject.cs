@@ -103,8 +103,6 @@ namespace UnityEngine
         public Transform parent => parentTransform;
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => children[index];
-
         /// <summary>
         /// A child leaves the scene's roots and reports its root's scene; there is no world position.
         /// </summary>

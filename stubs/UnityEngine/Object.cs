@@ -62,8 +62,6 @@ namespace UnityEngine
             }
         }
 
-        public Transform transform => gameObject.transform;
-
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
