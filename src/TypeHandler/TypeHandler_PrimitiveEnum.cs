@@ -78,7 +78,7 @@ namespace UMod.Shared.Linker.TypeHandler
 							value = Convert.ToUInt32(value);
 							break;
                         // 64-bit enums only log a warning, and the int value is returned
-                        // unconverted.
+                        // as the enum without narrowing.
                         case System.TypeCode.Int64:
                         case System.TypeCode.UInt64:
                             Log.Warning(this, "64-bit enum values are no supported");

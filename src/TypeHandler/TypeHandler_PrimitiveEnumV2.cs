@@ -76,7 +76,7 @@ namespace UMod.Shared.Linker.TypeHandler {
                                         break;
                                     }
                                 // For 64-bit underlying types only a warning is logged, and the
-                                // value is returned as ConvertFromHandledType left it.
+                                // stored int is returned as the enum without narrowing.
                                 case TypeCode.Int64:
                                 case TypeCode.UInt64:
                                     {
