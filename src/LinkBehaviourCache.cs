@@ -66,13 +66,16 @@ namespace UMod.Shared.Linker {
         }
 
         /// <summary>
-        /// IDs are random nonzero 16-bit values, unique only among those made in this session.
+        /// IDs are random 16-bit values other than 0 and -1 (no reference), unique among this
+        /// object's links; the ID set is not serialized, so it is refilled from them.
         /// </summary>
         short GenerateLinkID() {
             var random = new System.Random();
             var id = new byte[2];
             short randomID = 0;
-            while (randomID == 0 || usedIDs.Contains(randomID)) {
+            foreach (var registered in links)
+                usedIDs.Add(registered.linkID);
+            while (randomID == 0 || randomID == -1 || usedIDs.Contains(randomID)) {
                 random.NextBytes(id);
                 randomID = BitConverter.ToInt16(id, 0);
             }

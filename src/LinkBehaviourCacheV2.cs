@@ -21,7 +21,7 @@ namespace UMod.Shared.Linker
         }
         
         /// <summary>
-        /// Not serialized, so after load it is empty and a new ID may repeat one stored in links.
+        /// Not serialized, so GenerateLinkID refills it from the IDs stored in links.
         /// </summary>
         HashSet<short> usedIDs = new HashSet<short>();
         [SerializeField]
@@ -93,16 +93,19 @@ namespace UMod.Shared.Linker
         }
 
         /// <summary>
-        /// IDs are random nonzero 16-bit values, unique only among those made in this session.
+        /// IDs are random 16-bit values other than 0 and -1, unique among this object's links.
         /// </summary>
         private short GenerateLinkID()
         {
             var random = new System.Random();
             short randomID = 0;
 
+            foreach (ComponentLink registered in links)
+                usedIDs.Add(registered.linkID);
+
             byte[] id = new byte[2];
-            // Zero is rerolled, and so are IDs already handed out this session.
-            while(randomID == 0 || usedIDs.Contains(randomID))
+            // Zero and -1 (no reference) are rerolled, and so are IDs already in use.
+            while(randomID == 0 || randomID == -1 || usedIDs.Contains(randomID))
             {
                 random.NextBytes(id);
                 randomID = BitConverter.ToInt16(id, 0);

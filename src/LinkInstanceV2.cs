@@ -76,8 +76,9 @@ namespace UMod.Shared.Linker
             if (runtimePreDeserializeInstance != null && targetObject != null)
                 return runtimePreDeserializeInstance;
 
-            // Falls back to the owning behaviour's identity, which throws when no owner is set.
-            var linkIdentity = identity == null ? Behaviour.Identity : identity;
+            // Falls back to the owning behaviour's or scriptable's identity, which throws when no
+            // owner is set.
+            var linkIdentity = identity == null ? Identity : identity;
             runtimePreDeserializeInstance = reference.RequestLinkInstance(linkIdentity, targetObject);
 
             return runtimePreDeserializeInstance;

@@ -59,11 +59,11 @@ namespace UMod.Shared.Linker.TypeHandler
                 var targetType = targetObject.GetType();
 				var argsType = new Type[args.Length];
 
-				// A null argument would throw here.
+				// A null argument has no type, so it picks no overload by type.
 				for (int i = 0; i < argsType.Length; i++)
-					argsType[i] = args[i].GetType();
+					argsType[i] = args[i]?.GetType();
 
-                MethodInfo target = FindTargetMethod(targetType, targetMethod);
+                MethodInfo target = FindTargetMethod(targetType, targetMethod, argsType);
 
                 if (target == null)
                 {
@@ -84,7 +84,7 @@ namespace UMod.Shared.Linker.TypeHandler
 				target.Invoke(targetObject, args);
 			}
 
-            private MethodInfo FindTargetMethod(Type type, string methodName)
+            private MethodInfo FindTargetMethod(Type type, string methodName, Type[] argsType)
             {
                 potentialMethods.Clear();
                 // Public and non-public instance methods are searched, including inherited ones.
@@ -107,9 +107,16 @@ namespace UMod.Shared.Linker.TypeHandler
                         potentialMethods.RemoveAt(i);
 
                 if (potentialMethods.Count == 0) return null;
-                // With several overloads, a parameterless one or one taking void, Object, int,
-                // float, string or bool is preferred, in the order they were found.
+                // With several overloads, the one taking the raised argument is preferred, then a
+                // parameterless one or one taking void, Object, int, float, string or bool, in the
+                // order they were found.
                 if (potentialMethods.Count == 1) return potentialMethods[0];
+                foreach (var overload in potentialMethods)
+                {
+                    var parameters = overload.GetParameters();
+                    if (argsType.Length == 1 && parameters.Length == 1 && parameters[0].ParameterType.IsAssignableFrom(argsType[0]))
+                        return overload;
+                }
                 // Chances are there are multiple overloads of the same name.
                 foreach (var overload in potentialMethods)
                 {

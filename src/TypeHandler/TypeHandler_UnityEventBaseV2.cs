@@ -72,6 +72,11 @@ namespace UMod.Shared.Linker.TypeHandler {
 
                     // Get arguments for this call
                     if (persistentCall != null) {
+                        // The listener mode tells which overload and stored argument the call was
+                        // saved with.
+                        object mode = persistentCall.GetType().GetField("m_Mode", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(persistentCall);
+                        eventArgument.mode = mode != null ? Convert.ToInt32(mode) : 0;
+
                         FieldInfo argumentsField = persistentCall.GetType().GetField("m_Arguments", BindingFlags.NonPublic | BindingFlags.Instance);
                         object arguments = argumentsField?.GetValue(persistentCall);
 
@@ -155,8 +160,9 @@ namespace UMod.Shared.Linker.TypeHandler {
 
             /// <summary>
             /// A missing or destroyed target ends the call silently, while a missing method is
-            /// logged. When the method's parameter count matches the raised arguments they are
-            /// passed through; otherwise arguments come from the stored persistent argument.
+            /// logged. A call saved with a stored argument gets that argument; otherwise, when the
+            /// method's parameter count matches the raised arguments they are passed through, and
+            /// when it does not, arguments come from the stored persistent argument.
             /// </summary>
             public void RuntimeInvoke(params object[] args) {
                 // No target
@@ -168,14 +174,20 @@ namespace UMod.Shared.Linker.TypeHandler {
                 // No invocation when invalid method
                 Type messageTargetType = targetObject.GetType();
 
-                // Get argument types for method matching
+                // Get argument types for method matching; a null argument has no type
                 Type[] argumentTypes = new Type[args.Length];
                 for (int i = 0; i < argumentTypes.Length; i++) {
-                    argumentTypes[i] = args[i].GetType();
+                    argumentTypes[i] = args[i]?.GetType();
+                }
+
+                // Unity's listener modes Object to Bool name the type of the stored argument
+                Type storedType = argument.mode switch { 2 => typeof(UnityEngine.Object), 3 => typeof(int), 4 => typeof(float), 5 => typeof(string), 6 => typeof(bool), _ => null };
+                if (storedType != null) {
+                    argumentTypes = new Type[] { storedType };
                 }
 
                 // Get target METHOD
-                MethodInfo method = FindTargetMethod(messageTargetType, targetMethod);
+                MethodInfo method = FindTargetMethod(messageTargetType, targetMethod, argumentTypes);
                 if (method == null) {
                     Log.Error(this, "Failed to invoke runtime event handler");
                     return;
@@ -186,7 +198,7 @@ namespace UMod.Shared.Linker.TypeHandler {
                 // For example, a UnityEvent<float> raised with 2.5 that calls a parameterless
                 // method passes an empty array. A one-int method on a plain UnityEvent gets the
                 // stored intArgument.
-                if (methodParams.Length != args.Length) {
+                if (methodParams.Length != args.Length || storedType != null) {
                     // Build arguments from persistent invocation
                     args = new object[methodParams.Length];
                     for (int i = 0; i < methodParams.Length; i++) {
@@ -233,9 +245,10 @@ namespace UMod.Shared.Linker.TypeHandler {
 
             /// <summary>
             /// Generic methods and methods with more than one parameter are never candidates. A
-            /// single remaining candidate wins whatever its parameter type.
+            /// single remaining candidate wins whatever its parameter type; among several, the one
+            /// taking the call's argument type comes first.
             /// </summary>
-            private MethodInfo FindTargetMethod(Type type, string methodName) {
+            private MethodInfo FindTargetMethod(Type type, string methodName, Type[] argumentTypes) {
                 // Cache type methods
                 potentialMethods.Clear();
                 MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
@@ -267,6 +280,14 @@ namespace UMod.Shared.Linker.TypeHandler {
                     return potentialMethods[0];
                 }
 
+                // Get target method which takes the argument the call passes
+                foreach (MethodInfo arg in potentialMethods) {
+                    ParameterInfo[] methodParams = arg.GetParameters();
+                    if (argumentTypes.Length == 1 && methodParams.Length == 1 && methodParams[0].ParameterType.IsAssignableFrom(argumentTypes[0])) {
+                        return arg;
+                    }
+                }
+
                 // Get target method which accepts the first argument we can pass
                 foreach (MethodInfo arg in potentialMethods) {
                     ParameterInfo[] methodParams = arg.GetParameters();
@@ -291,6 +312,7 @@ namespace UMod.Shared.Linker.TypeHandler {
             public int intArgument;
             public float floatArgument;
             public bool boolArgument;
+            public int mode;
         }
 
     }

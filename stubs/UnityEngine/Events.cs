@@ -20,22 +20,28 @@ namespace UnityEngine.Events
 
         /// <summary>
         /// Adds a persistent call as the inspector does, with an optional stored argument (an
-        /// Object, int, float, string or bool).
+        /// Object, int, float, string or bool); without one the call takes what the event raises.
         /// </summary>
         public void AddPersistentCall(Object target, string methodName, object argument = null)
         {
             var arguments = new ArgumentCache();
+            var mode = PersistentListenerMode.EventDefined;
             switch (argument)
             {
-                case Object value: arguments.m_ObjectArgument = value; break;
-                case int value: arguments.m_IntArgument = value; break;
-                case float value: arguments.m_FloatArgument = value; break;
-                case string value: arguments.m_StringArgument = value; break;
-                case bool value: arguments.m_BoolArgument = value; break;
+                case Object value: arguments.m_ObjectArgument = value; mode = PersistentListenerMode.Object; break;
+                case int value: arguments.m_IntArgument = value; mode = PersistentListenerMode.Int; break;
+                case float value: arguments.m_FloatArgument = value; mode = PersistentListenerMode.Float; break;
+                case string value: arguments.m_StringArgument = value; mode = PersistentListenerMode.String; break;
+                case bool value: arguments.m_BoolArgument = value; mode = PersistentListenerMode.Bool; break;
             }
-            m_PersistentCalls.calls.Add(new PersistentCall { target = target, methodName = methodName, m_Arguments = arguments });
+            m_PersistentCalls.calls.Add(new PersistentCall { target = target, methodName = methodName, m_Mode = mode, m_Arguments = arguments });
         }
     }
+
+    /// <summary>
+    /// Which argument a persistent call is saved with: the one the event raises, none, or a stored one.
+    /// </summary>
+    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
 
     internal sealed class PersistentCallGroup
     {
@@ -48,6 +54,7 @@ namespace UnityEngine.Events
     {
         internal Object target;
         internal string methodName;
+        internal PersistentListenerMode m_Mode;
         internal ArgumentCache m_Arguments;
     }
 

@@ -18,6 +18,7 @@ namespace Linker.Tests
         public Nested nested;
         public Other other;
         public UnityEvent<int> onScore = new UnityEvent<int>();
+        public UnityEvent<string> onText = new UnityEvent<string>();
         public UnityEvent onPing = new UnityEvent();
     }
 
@@ -47,6 +48,7 @@ namespace Linker.Tests
             script.nested = new Nested { count = 3, label = "n" };
             script.other = other;
             script.onScore.AddPersistentCall(other, "Take");
+            script.onText.AddPersistentCall(other, "Take");
             LinkLegacy(script, other);
 
             RelinkLegacy(go, otherObject);
@@ -60,6 +62,8 @@ namespace Linker.Tests
             Assert.Equal(11, restoredOther.value);
             restored.onScore.Invoke(9);
             Assert.Equal("int 9", restoredOther.received);
+            restored.onText.Invoke("t");
+            Assert.Equal("string t", restoredOther.received);
         }
 
         [Fact]

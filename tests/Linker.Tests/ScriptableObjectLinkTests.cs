@@ -52,6 +52,17 @@ namespace Linker.Tests
         }
 
         [Fact]
+        public void AssetWithoutIdentityIsPreparedForRelink()
+        {
+            var link = ScriptableObject.CreateInstance<LinkScriptableObjectV2>();
+            link.Serialize(ScriptableObject.CreateInstance<Settings>(), null);
+
+            ModLinkerV2.PreRelinkModObject(link);
+
+            Assert.IsType<Settings>(link.deserializeInstance);
+        }
+
+        [Fact]
         public void RelinkRestoresOnceAndOnlyInPlayMode()
         {
             var link = LinkAsset();

@@ -126,5 +126,7 @@ namespace Linker.Tests
         public void Ping() => calls++;
 
         public void Take(int number) => received = "int " + number;
+
+        public void Take(string text) => received = "string " + text;
     }
 }

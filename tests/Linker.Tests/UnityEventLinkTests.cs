@@ -11,6 +11,7 @@ namespace Linker.Tests
         public UnityEvent onPing = new UnityEvent();
         public UnityEvent<int> onScore = new UnityEvent<int>();
         public UnityEvent<float> onValue = new UnityEvent<float>();
+        public UnityEvent<string> onText = new UnityEvent<string>();
         public ScoreEvent onSubclass = new ScoreEvent();
     }
 
@@ -26,6 +27,7 @@ namespace Linker.Tests
         public void TakeObject(Object value) => Record("object " + value.name);
         public void Ping() => Record("ping");
         public void Choose(Gradient value) => Record("gradient");
+        public void Choose(int value) => Record("choose int " + value);
         public void Choose(string value) => Record("choose " + value);
         public void Pair(int a, int b) => Record("pair");
         public void Pair() => Record("pair none");
@@ -57,16 +59,18 @@ namespace Linker.Tests
             {
                 s.onPing.AddPersistentCall(r, "Ping");
                 s.onScore.AddPersistentCall(r, "TakeInt");
+                s.onText.AddPersistentCall(r, "TakeString");
             });
 
             sender.onPing.Invoke();
             sender.onScore.Invoke(5);
+            sender.onText.Invoke(null);
 
-            Assert.Equal("ping;int 5;", receiver.received);
+            Assert.Equal("ping;int 5;string ;", receiver.received);
         }
 
         [Fact]
-        public void StoredArgumentsAreUsedWhenTheEventRaisesNone()
+        public void StoredArgumentsAreUsedWhateverTheEventRaises()
         {
             var (sender, receiver) = LinkAndRelink((s, r) =>
             {
@@ -76,12 +80,13 @@ namespace Linker.Tests
                 s.onPing.AddPersistentCall(r, "TakeBool", true);
                 s.onPing.AddPersistentCall(r, "TakeObject", r.gameObject);
                 s.onValue.AddPersistentCall(r, "Ping");
+                s.onValue.AddPersistentCall(r, "TakeInt", 4);
             });
 
             sender.onPing.Invoke();
             sender.onValue.Invoke(2.5f);
 
-            Assert.Equal("int 3;float 1.5;string text;bool True;object Receiver;ping;", receiver.received);
+            Assert.Equal("int 3;float 1.5;string text;bool True;object Receiver;ping;int 4;", receiver.received);
         }
 
         [Fact]
@@ -93,15 +98,17 @@ namespace Linker.Tests
                 s.onPing.AddPersistentCall(r, "Pair");
                 s.onPing.AddPersistentCall(r, "Two");
                 s.onPing.AddPersistentCall(r, "Missing");
+                s.onText.AddPersistentCall(r, "Choose");
             });
 
             sender.onPing.Invoke();
-            Assert.Equal("choose b;pair none;", receiver.received);
+            sender.onText.Invoke("t");
+            Assert.Equal("choose b;pair none;choose t;", receiver.received);
             Assert.Contains("Failed to invoke runtime event handler", Logged);
 
             Object.Destroy(receiver);
             sender.onPing.Invoke();
-            Assert.Equal("choose b;pair none;", receiver.received);
+            Assert.Equal("choose b;pair none;choose t;", receiver.received);
         }
 
         [Fact]
