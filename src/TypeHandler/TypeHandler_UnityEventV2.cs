@@ -20,7 +20,7 @@ namespace UMod.Shared.Linker.TypeHandler
             }
         }
 
-        // Needed to solve variable caption issue in closure
+        // Needed to solve variable capture issue in closure
         private struct ModBridge_UnityEventNoArgHandler
         {
             /// <summary>

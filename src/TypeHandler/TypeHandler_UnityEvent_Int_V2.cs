@@ -5,7 +5,7 @@ namespace UMod.Shared.Linker.TypeHandler {
     /// The target is raised with the event's int as the runtime argument.
     /// </summary>
     [LinkTypeHandlerV2(typeof(UnityEngine.Events.UnityEvent<int>), true)]
-    internal sealed class TypeHandler_UnityEvent_Int_V2 : TypeHandler_UnityEvent_T0_V2<int>
+    internal sealed class TypeHandler_UnityEvent_Int_V2 : TypeHandler_UnityEventV2<int>
     {
     }
 }

@@ -5,7 +5,7 @@ namespace UMod.Shared.Linker.TypeHandler {
     /// The target is raised with the event's string as the runtime argument.
     /// </summary>
     [LinkTypeHandlerV2(typeof(UnityEngine.Events.UnityEvent<string>), true)]
-    internal sealed class TypeHandler_UnityEvent_String_V2 : TypeHandler_UnityEvent_T0_V2<string>
+    internal sealed class TypeHandler_UnityEvent_String_V2 : TypeHandler_UnityEventV2<string>
     {
     }
 }

@@ -5,7 +5,7 @@ using static UMod.Shared.Linker.TypeHandler.TypeHandler_UnityEventBaseV2;
 namespace UMod.Shared.Linker.TypeHandler
 {
     [System.Serializable]
-    internal abstract class TypeHandler_UnityEvent_T0_V2<T> : TypeHandler_UnityEventBaseV2 {
+    internal abstract class TypeHandler_UnityEventV2<T> : TypeHandler_UnityEventBaseV2 {
         /// <summary>
         /// Only a UnityEvent&lt;T&gt; with the same T gets the listener, and other events are left
         /// without one.
@@ -21,7 +21,7 @@ namespace UMod.Shared.Linker.TypeHandler
             }
         }
 
-        // Needed to solve variable caption issue in closure
+        // Needed to solve variable capture issue in closure
         private struct ModBridge_UnityEventOneArgHandler
         {
             /// <summary>

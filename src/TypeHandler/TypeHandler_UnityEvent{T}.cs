@@ -7,23 +7,23 @@ namespace UMod.Shared.Linker.TypeHandler
 	/// of UnityEvent of that type.
 	/// </summary>
 	[LinkTypeHandler(typeof(UnityEvent<float>), true)]
-	internal sealed class TypeHandler_UnityEvent_Float_ : TypeHandler_UnityEvent_T0_<float>
+	internal sealed class TypeHandler_UnityEvent_Float_ : TypeHandler_UnityEvent<float>
 	{}
 
 	[LinkTypeHandler(typeof(UnityEvent<int>), true)]
-	internal sealed class TypeHandler_UnityEvent_Int_ : TypeHandler_UnityEvent_T0_<int>
+	internal sealed class TypeHandler_UnityEvent_Int_ : TypeHandler_UnityEvent<int>
 	{}
 
     [LinkTypeHandler(typeof(UnityEvent<bool>), true)]
-    internal sealed class TypeHandler_UnityEvent_Bool_ : TypeHandler_UnityEvent_T0_<bool>
+    internal sealed class TypeHandler_UnityEvent_Bool_ : TypeHandler_UnityEvent<bool>
     { }
 
     [LinkTypeHandler(typeof(UnityEvent<string>), true)]
-	internal sealed class TypeHandler_UnityEvent_String_ : TypeHandler_UnityEvent_T0_<string>
+	internal sealed class TypeHandler_UnityEvent_String_ : TypeHandler_UnityEvent<string>
 	{ }
 
 	[System.Serializable]
-	internal abstract class TypeHandler_UnityEvent_T0_<T> : TypeHandler_UnityEventBase
+	internal abstract class TypeHandler_UnityEvent<T> : TypeHandler_UnityEventBase
 	{
 		/// <summary>
 		/// Bridge that forwards the event's single argument to the stored listener.
