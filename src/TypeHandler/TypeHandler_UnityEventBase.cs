@@ -123,8 +123,8 @@ namespace UMod.Shared.Linker.TypeHandler
                     var parameters = overload.GetParameters();
                     if (parameters.Length == 0) return overload;
 
-                    var arg = parameters[0].ParameterType;
-                    if (arg == typeof(void) || arg == typeof(UnityObject) || arg == typeof(int) || arg == typeof(float) || arg == typeof(string) || arg == typeof(bool))
+                    var paramType = parameters[0].ParameterType;
+                    if (paramType == typeof(void) || paramType == typeof(UnityObject) || paramType == typeof(int) || paramType == typeof(float) || paramType == typeof(string) || paramType == typeof(bool))
                     {
                         return overload;
                     }

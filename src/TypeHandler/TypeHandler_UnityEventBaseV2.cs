@@ -56,19 +56,19 @@ namespace UMod.Shared.Linker.TypeHandler {
             listeners = new UnityEventListener[persistentCount];
 
             // Cannot access members without reflection
-            FieldInfo m_persistentCallsField = typeof(UnityEventBase).GetField("m_PersistentCalls", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo persistentCallsField = typeof(UnityEventBase).GetField("m_PersistentCalls", BindingFlags.NonPublic | BindingFlags.Instance);
             // If the private field is absent this yields null, and every listener keeps default
             // arguments: null object and string, 0, 0f and false.
-            object m_persistentCalls = m_persistentCallsField?.GetValue(e);
+            object persistentCalls = persistentCallsField?.GetValue(e);
 
             for (int i = 0; i < listeners.Length; i++) {
                 // Create argument
                 EventArgument eventArgument = new EventArgument();
 
                 // Get persistent call
-                if (m_persistentCalls != null) {
-                    MethodInfo getListenerMethod = m_persistentCalls.GetType().GetMethod("GetListener", new Type[] { typeof(int) });
-                    object persistentCall = getListenerMethod?.Invoke(m_persistentCalls, new object[] { i });
+                if (persistentCalls != null) {
+                    MethodInfo getListenerMethod = persistentCalls.GetType().GetMethod("GetListener", new Type[] { typeof(int) });
+                    object persistentCall = getListenerMethod?.Invoke(persistentCalls, new object[] { i });
 
                     // Get arguments for this call
                     if (persistentCall != null) {
@@ -102,7 +102,7 @@ namespace UMod.Shared.Linker.TypeHandler {
 
                 // Listener i mirrors persistent call i, keeping target, method name and argument
                 // in the event's own order.
-                UnityEventListener unityEventListener = listeners[i] = new UnityEventListener
+                listeners[i] = new UnityEventListener
                 {
                     TargetObject = e.GetPersistentTarget(i),
                     targetMethod = e.GetPersistentMethodName(i),
@@ -181,7 +181,14 @@ namespace UMod.Shared.Linker.TypeHandler {
                 }
 
                 // Unity's listener modes Object to Bool name the type of the stored argument
-                Type storedType = argument.mode switch { 2 => typeof(UnityEngine.Object), 3 => typeof(int), 4 => typeof(float), 5 => typeof(string), 6 => typeof(bool), _ => null };
+                Type storedType = (PersistentListenerMode)argument.mode switch {
+                    PersistentListenerMode.Object => typeof(UnityEngine.Object),
+                    PersistentListenerMode.Int => typeof(int),
+                    PersistentListenerMode.Float => typeof(float),
+                    PersistentListenerMode.String => typeof(string),
+                    PersistentListenerMode.Bool => typeof(bool),
+                    _ => null
+                };
                 if (storedType != null) {
                     argumentTypes = new Type[] { storedType };
                 }
@@ -281,23 +288,23 @@ namespace UMod.Shared.Linker.TypeHandler {
                 }
 
                 // Get target method which takes the argument the call passes
-                foreach (MethodInfo arg in potentialMethods) {
-                    ParameterInfo[] methodParams = arg.GetParameters();
+                foreach (MethodInfo candidate in potentialMethods) {
+                    ParameterInfo[] methodParams = candidate.GetParameters();
                     if (argumentTypes.Length == 1 && methodParams.Length == 1 && methodParams[0].ParameterType.IsAssignableFrom(argumentTypes[0])) {
-                        return arg;
+                        return candidate;
                     }
                 }
 
                 // Get target method which accepts the first argument we can pass
-                foreach (MethodInfo arg in potentialMethods) {
-                    ParameterInfo[] methodParams = arg.GetParameters();
+                foreach (MethodInfo candidate in potentialMethods) {
+                    ParameterInfo[] methodParams = candidate.GetParameters();
                     if (methodParams.Length == 0) {
-                        return arg;
+                        return candidate;
                     }
 
                     Type paramType = methodParams[0].ParameterType;
-                    if (!(paramType != typeof(void) && paramType != typeof(UnityEngine.Object) && paramType != typeof(int) && paramType != typeof(float) && paramType != typeof(string)) || paramType == typeof(bool)) {
-                        return arg;
+                    if (paramType == typeof(void) || paramType == typeof(UnityEngine.Object) || paramType == typeof(int) || paramType == typeof(float) || paramType == typeof(string) || paramType == typeof(bool)) {
+                        return candidate;
                     }
                 }
 
