@@ -59,8 +59,8 @@ namespace UMod.Shared.Linker {
             foreach (var behaviourLink in behaviours) {
                 RelinkModScript(behaviourLink, isSceneLink);
             }
-            var behaviourCacheCaches = go.GetComponentsInChildren<LinkBehaviourCache>(true);
-            foreach (var cache in behaviourCacheCaches)
+            var caches = go.GetComponentsInChildren<LinkBehaviourCache>(true);
+            foreach (var cache in caches)
                 cache.hideFlags = HideFlags.HideInInspector;
         }
 

@@ -27,52 +27,52 @@ namespace UMod.Shared.Linker.TypeHandler {
         public override object Deserialize(Type type) {
             if (!IsDefaultValue(PersistentValue))
             {
-                object previousValue = PersistentValue;
+                object value = PersistentValue;
 
-                if (previousValue != null)
+                if (value != null)
                 {
                     try
                     {
-                        previousValue = ConvertFromHandledType(previousValue, type);
+                        value = ConvertFromHandledType(value, type);
 
                         Type underlyingType = Enum.GetUnderlyingType(type);
 
                         // Convert throws OverflowException when the value does not fit, for
                         // example 300 into a byte-backed enum. That lands in the catch below and
                         // returns null.
-                        if (previousValue != null && previousValue.GetType() != underlyingType)
+                        if (value != null && value.GetType() != underlyingType)
                         {
                             // Verify we have the correct underlying type in case of getting this wrong
                             switch (Type.GetTypeCode(underlyingType))
                             {
                                 case TypeCode.Byte:
                                     {
-                                        previousValue = Convert.ToByte(previousValue);
+                                        value = Convert.ToByte(value);
                                         break;
                                     }
                                 case TypeCode.SByte:
                                     {
-                                        previousValue = Convert.ToSByte(previousValue);
+                                        value = Convert.ToSByte(value);
                                         break;
                                     }
                                 case TypeCode.Int16:
                                     {
-                                        previousValue = Convert.ToInt16(previousValue);
+                                        value = Convert.ToInt16(value);
                                         break;
                                     }
                                 case TypeCode.UInt16:
                                     {
-                                        previousValue = Convert.ToUInt16(previousValue);
+                                        value = Convert.ToUInt16(value);
                                         break;
                                     }
                                 case TypeCode.Int32:
                                     {
-                                        previousValue = Convert.ToInt32(previousValue);
+                                        value = Convert.ToInt32(value);
                                         break;
                                     }
                                 case TypeCode.UInt32:
                                     {
-                                        previousValue = Convert.ToUInt32(previousValue);
+                                        value = Convert.ToUInt32(value);
                                         break;
                                     }
                                 // For 64-bit underlying types only a warning is logged, and the
@@ -86,7 +86,7 @@ namespace UMod.Shared.Linker.TypeHandler {
                             }
                         }
 
-                        return Enum.ToObject(type, previousValue);
+                        return Enum.ToObject(type, value);
                     }
                     catch (Exception e)
                     {
